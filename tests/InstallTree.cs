@@ -125,7 +125,7 @@ public abstract class InstallTree
         Call(component, "OpenCard", Password);
     }
 
-    protected static object Call(object component, string method, params object[] args)
+    private static object Call(object component, string method, params object[] args)
     {
         return component.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(component, args);
     }
