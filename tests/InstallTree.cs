@@ -72,7 +72,7 @@ public abstract class InstallTree
         File.Delete(BinFile("SBZJCertPW.dat"));
         UseEdition("SBZJJKTY");
         // The invoicing program's install: registry Path and a new database.
-        typeof(TaxCard).Assembly.EntryPoint.Invoke(null, null);
+        Assembly.LoadFrom(BinFile("Aisino.Framework.Startup.exe")).EntryPoint.Invoke(null, null);
     }
 
     protected static string BinFile(string name)
