@@ -72,7 +72,7 @@ public class Ztcx
         string jspkph = taxStateInfo.ICCardNo.ToString();
 
         //申报日期
-        string sbrq = taxCard.GetCardClock().ToString().Replace("-", "").Substring(0, 8);
+        string sbrq = taxCard.GetCardClock().ToString("yyyyMMdd");
 
         //是否有未上传的扣税报税证明或未报送的代开申报数据 0:否,1:是
         string fpsfyw = string.Empty;
@@ -410,14 +410,13 @@ public class Ztcx
             {
                 if (cscwlist.Count == 3)
                 {
-                    ssrq = System.Convert.ToDateTime(cscwlist[1]).ToString().Replace("-", "").Substring(0, 8);
+                    ssrq = System.Convert.ToDateTime(cscwlist[1]).ToString("yyyyMMdd");
                 }
             }
 
-            // Removing '-', ':' and spaces from "yyyy-MM-dd HH:mm:ss" and keeping 12 characters
-            // gives "yyyyMMddHHmm", which is minute precision.
-            scbrq = taxCard.LastRepDate.ToString().Replace("-", "").ToString().Replace(":", "").ToString().Replace(" ", "").Substring(0, 12);
-            cbqsrq = taxCard.RepDate.ToString().Replace("-", "").Substring(0, 8);
+            // Sccbrq has minute precision: yyyyMMddHHmm.
+            scbrq = taxCard.LastRepDate.ToString("yyyyMMddHHmm");
+            cbqsrq = taxCard.RepDate.ToString("yyyyMMdd");
             if (taxCard.QYLX.ISZYFP)
             {
                 double temp;
@@ -961,16 +960,18 @@ public class Ztcx
             double temlxeo = ecyj.InvTotalAmount - ecyj.InvAmount;
             lxeo = temlxeo.ToString("0.00");
             // The three dates are used by position: [1] goes to Ssrq as yyyyMMdd, [0] goes to
-            // Scbsrq as yyyyMMddHHmm, and [2] goes to Csqsrq as yyyyMMdd.
+            // Scbsrq as yyyyMMddHHmm, and [2] goes to Csqsrq as yyyyMMdd. Any other count of dates
+            // leaves all three empty.
             List<string> eletime = taxCard.GetCSDate(51);
-            scbrq = System.Convert.ToDateTime(eletime[1]).ToString().Replace("-", "").Substring(0, 8);
+            string dqEndDate = string.Empty;
+            if (eletime != null && eletime.Count == 3)
+            {
+                scbrq = System.Convert.ToDateTime(eletime[1]).ToString("yyyyMMdd");
 
-            // Removing '-', ':' and spaces and keeping 12 characters gives minute precision, the
-            // same as Sccbrq in the special/common section.
-            string tempeletime = System.Convert.ToDateTime(eletime[0]).ToString().Replace("-", "");
-            string tempeletime2 = tempeletime.Replace(":", "");
-            cbqsrq = tempeletime2.Replace(" ", "").Substring(0, 12);
-            string dqEndDate = System.Convert.ToDateTime(eletime[2]).ToString().Replace("-", "").Substring(0, 8);
+                // Minute precision, the same as Sccbrq in the special/common section.
+                cbqsrq = System.Convert.ToDateTime(eletime[0]).ToString("yyyyMMddHHmm");
+                dqEndDate = System.Convert.ToDateTime(eletime[2]).ToString("yyyyMMdd");
+            }
 
             {
                 XmlElement nodeDzfp = xmlDoc.CreateElement("Dzfp");

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -267,6 +268,12 @@ public class SBInvoiceTests : InstallTree
         Assert.Equal("1", Text(state, "/Jssbztcx/Jdcxstyfp/Grfpxx"));
         Assert.Null(state.SelectSingleNode("/Jssbztcx/Hwysyzzszyfp"));
         Assert.Null(state.SelectSingleNode("/Jssbztcx/Dzfp"));
+
+        // A machine whose regional format is the culture's own (yyyy/M/d) gives the same dates.
+        CultureInfo.CurrentCulture = new CultureInfo("zh-CN");
+        state = State();
+        Assert.Equal(new[] { DateTime.Now.ToString("yyyyMMdd"), "202612010930", "20261102" },
+            new[] { "Jssbxx/Jssbdqrq", "Zzszyptfp/Sccbrq", "Zzszyptfp/Ssrq" }.Select(e => Text(state, "/Jssbztcx/" + e)));
     }
 
     [Fact]
@@ -302,6 +309,14 @@ public class SBInvoiceTests : InstallTree
         Assert.Equal(new[] { "1", "20000.00", "5000.00", "20261102", "202612010930", "20261215" },
             new[] { "Sfdssq", "Lxxe", "Dzkpxe", "Ssrq", "Scbsrq", "Csqsrq" }.Select(e => Text(state, "/Jssbztcx/Hwysyzzszyfp/" + e)));
         Assert.Equal(new[] { "1", "20000", "5000.00" }, new[] { "Sfdssq", "Lxxe", "Dzkpxe" }.Select(e => Text(state, "/Jssbztcx/Dzfp/" + e)));
+
+        CultureInfo.CurrentCulture = new CultureInfo("zh-CN");
+        Assert.Equal(new[] { "20261102", "202612010930", "20261215" },
+            new[] { "Ssrq", "Scbsrq", "Csqsrq" }.Select(e => Text(State(), "/Jssbztcx/Dzfp/" + e)));
+
+        // Without the electronic kind's report dates, its section has none.
+        Card.StateInfo.InvTypeInfo.RemoveAll(info => info.InvType == 51);
+        Assert.Equal(new[] { "", "", "" }, new[] { "Ssrq", "Scbsrq", "Csqsrq" }.Select(e => Text(State(), "/Jssbztcx/Dzfp/" + e)));
     }
 
     [Fact]
