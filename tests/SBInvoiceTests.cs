@@ -46,6 +46,10 @@ public class SBInvoiceTests : InstallTree
         Assert.False(TaxCardFactory.CreateTaxCard().IsTaxOpen);
         invoice.MoveToPos(1);
         Assert.Equal(1100, invoice.RetCode);
+
+        invoice = new SBInvoice();
+        invoice.DisconnectKP();
+        Assert.Equal(0, invoice.RetCode);
     }
 
     [Fact]
@@ -100,6 +104,8 @@ public class SBInvoiceTests : InstallTree
         Assert.Equal(2, invoice.Count);
         invoice.MoveToPos(1);
         Assert.Equal("00000002", invoice.InvNo);
+        invoice.InvoiceDataOut("s", "20261201", "20261210");
+        Assert.Equal(1, invoice.RetCode);
     }
 
     [Fact]
@@ -365,6 +371,11 @@ public class SBInvoiceTests : InstallTree
                 "SB_FWSKKKP_FPXX_FPHM", "SB_FWSKKP_FPXX_KPRQ" }.Select(e => Text(xml, "//" + e)));
         Assert.Equal(new[] { "详见销货清单" }, Texts(xml, "//SB_FWSKKP_FPXX_SPMX/SB_FWSKKP_FPXX_SPMX_MXXX/SB_FWSKKP_FPXX_SPMX_MXXX_SPMC"));
         Assert.Equal(new[] { "纸", "笔" }, Texts(xml, "//SB_FWSKKP_FPXX_SPQD/SB_FWSKKP_FPXX_SPQD_QDXX/SB_FWSKKP_FPXX_SPQD_QDXX_SPMC"));
+
+        // Once disconnected, the export fails and leaves no earlier stream behind.
+        invoice.DisconnectKP();
+        invoice.XMLDataOut("s", "20261201", "20261231");
+        Assert.Equal(string.Empty, invoice.InvoiceDataStream);
     }
 
     [Fact]

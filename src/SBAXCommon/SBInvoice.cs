@@ -425,6 +425,7 @@ namespace SBAXCommon
             // The loop adds ID[0]<<8, ID[1]<<7, and so on down to ID[7]<<1. For example, ID[0]=1
             // and ID[1]=2 with the rest 0 gives 256 + 256 = 512. The maximum is
             // 255*(256+128+...+2) = 130,050, so the mask always fits in 17 bits.
+            moneyElement = 0;
             for (Int32 i = 8; i >= 1; i--)
                 moneyElement = moneyElement + (ID[8 - i] << i);
             // Example: a moneyElement of 512 gives 512 % 95 = 37.
@@ -888,7 +889,7 @@ namespace SBAXCommon
         {
             loger.Info("[申报组件接口-发票] 开始断开连接...");
             CloseCard();
-            loger.Info("[申报组件接口-发票] EC：" + taxCard.ErrCode);
+            loger.Info("[申报组件接口-发票] EC：" + (taxCard != null ? taxCard.ErrCode : string.Empty));
             loger.Info("[申报组件接口-发票] 已断开连接");
             retCode = 0;
             activeFlag = false;
@@ -1017,9 +1018,12 @@ namespace SBAXCommon
                     loger.Info("[申报组件接口-发票] 结束比较起始时间" + retCode);
                     return;
                 }
-                // A valid call restores the status that was in place before any date errors. If no
-                // date error occurred in between, this is simply the value saved last.
-                retCode = preRetCode;
+                // A valid call after date errors restores the status that was in place before them.
+                // Without a date error in between, the status stays as it is.
+                if (Array.IndexOf(recoverAvailSet, retCode) >= 0)
+                {
+                    retCode = preRetCode;
+                }
                 string cmdInvoice = string.Empty;
 
                 //invKind小写，和previous函数参数保持一致
@@ -1873,7 +1877,7 @@ namespace SBAXCommon
 
                 XmlElement nsrsbh = doc.CreateElement("SB_FWSKKP_BTXX_NSRSBH");
                 // taxCard is read even when not connected. Before any OpenCard call this throws,
-                // and the catch then leaves the stream unchanged.
+                // and the catch then empties the stream.
                 nsrsbh.InnerText = taxCard.TaxCode;
                 invBaseInfo.AppendChild(nsrsbh);
 
@@ -1933,8 +1937,10 @@ namespace SBAXCommon
 
                 invoiceDataStream = doc.InnerXml;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                loger.Error("[申报组件接口-发票] 发票数据下载异常：", e);
+                invoiceDataStream = string.Empty;
             }
         }
 
@@ -2987,7 +2993,7 @@ namespace SBAXCommon
                 }
 
                 // The hex string must have an even length so that it splits into whole bytes. A
-                // non-hex pair throws from byte.Parse, and the exception is only logged.
+                // non-hex pair throws from byte.Parse, which is reported as 3003 too.
                 if (HexString.Length % 2 == 1)
                 {
                     decryptedString = string.Empty;
@@ -3011,9 +3017,10 @@ namespace SBAXCommon
                 ret = taxCard.XXFPDecrypt(InvType, InvNo, buffer);//type ,invno,list
 
                 // A null result from the card is reported as 3003. An empty list gives an empty
-                // string, and retCode keeps its current value.
+                // string.
                 if (null != ret)
                 {
+                    retCode = 1;
                     if (0 < ret.Count)
                     {
                         decryptedString = ret[0];
@@ -3032,6 +3039,8 @@ namespace SBAXCommon
             catch (Exception e)
             {
                 loger.Error("[申报组件接口-发票] 解密接口异常：", e);
+                decryptedString = string.Empty;
+                retCode = 3003;
             }
         }
     }
