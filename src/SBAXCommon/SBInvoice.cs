@@ -64,7 +64,7 @@ namespace SBAXCommon
         private DataTable itemInfo = null;
         /// <summary>
         /// The list lines of the current list invoice (QDBZ != 0). GetDetails reads this table
-        /// instead of itemInfo when listFlag is 1.
+        /// instead of itemInfo when listFlag is not 0.
         /// </summary>
         private DataTable listInfo = null;
         //校驗用
@@ -603,6 +603,7 @@ namespace SBAXCommon
             // The card type must be set on the factory before CreateTaxCard, because the factory
             // reads it when building the card object.
             TaxCardFactory.CardType = (CTaxCardType)7;
+            ret1001 = false;
             string startupFile;
             try
             {
@@ -864,8 +865,8 @@ namespace SBAXCommon
             string curPath = "";
             try
             {
-                RegistryKey currKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
-                RegistryKey aisinoKey = currKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\fwkp.exe");
+                using RegistryKey currKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
+                using RegistryKey aisinoKey = currKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\fwkp.exe");
                 if (aisinoKey != null)
                 {
                     curPath = aisinoKey.GetValue("Path").ToString();
@@ -1536,10 +1537,8 @@ namespace SBAXCommon
                     {
                         case 0:
 
-                            // The list table is used only when QDBZ is exactly 1. Any other
-                            // non-zero QDBZ loads listInfo in MoveToPosZZZP, but this branch reads
-                            // itemInfo instead.
-                            if (listFlag == 1)
+                            // A non-zero QDBZ reads the list lines that MoveToPosZZZP loaded.
+                            if (listFlag != 0)
                             {
                                 GetLists(index);
                             }
@@ -1550,7 +1549,7 @@ namespace SBAXCommon
                             break;
                         case 2:
 
-                            if (listFlag == 1)
+                            if (listFlag != 0)
                             {
                                 GetLists(index);
                             }

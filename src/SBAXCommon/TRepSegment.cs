@@ -499,6 +499,7 @@ namespace SBAXCommon
             // Sets the factory's card type before CreateTaxCard. The working directory is reset so
             // the executable path below resolves beside this assembly.
             TaxCardFactory.CardType =Aisino.FTaxBase.CTaxCardType.Aisino;
+            ret1001 = false;
 
             Environment.CurrentDirectory =
                  Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
@@ -584,8 +585,8 @@ namespace SBAXCommon
             {
                 // RegistryView.Default follows the bitness of the host process. A missing key or
                 // Path value gives an empty string.
-                RegistryKey currentUserSubKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
-                RegistryKey key = currentUserSubKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\fwkp.exe");
+                using RegistryKey currentUserSubKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
+                using RegistryKey key = currentUserSubKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\fwkp.exe");
                 if (key != null)
                 {
                     path = key.GetValue("Path").ToString();
