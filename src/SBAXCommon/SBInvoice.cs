@@ -602,7 +602,7 @@ namespace SBAXCommon
         {
             // The card type must be set on the factory before CreateTaxCard, because the factory
             // reads it when building the card object.
-            TaxCardFactory.CardType = (CTaxCardType)7;
+            TaxCardFactory.CardType = CTaxCardType.Aisino;
             ret1001 = false;
             string startupFile;
             try
