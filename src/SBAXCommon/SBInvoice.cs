@@ -1198,14 +1198,14 @@ namespace SBAXCommon
             try
             {
                 this.index = index;
-                string CmdString = string.Empty;
+                string kindLetter = string.Empty;
                 if (InvKind == 0)
                 {
-                    CmdString = "s";
+                    kindLetter = "s";
                 }
                 if (InvKind == 2)
                 {
-                    CmdString = "c";
+                    kindLetter = "c";
                 }
                 DataRow dr = invoiceInfo.Rows[(int)(index - 1)];
                 //setGeneralAttribute
@@ -1278,7 +1278,7 @@ namespace SBAXCommon
                     //not 清单
                     cmdData = "SELECT FPHXZ, SPMC, JE, SLV, SE, SL, DJ, GGXH, SPSM, HSJBZ, JLDW FROM XXFP_MX"
                         + " WHERE FPZL='"
-                        + CmdString
+                        + kindLetter
                         + "' AND FPDM = '"
                         + SqlQuote(typeCode)
                         + "' AND FPHM = '"
@@ -1292,7 +1292,7 @@ namespace SBAXCommon
                     //清单
                     cmdData = "SELECT FPHXZ, SPMC, JE, SLV, SE, SL, DJ, GGXH, SPSM, HSJBZ, JLDW FROM XXFP_XHQD"
                         + " WHERE FPZL='"
-                        + CmdString
+                        + kindLetter
                         + "' AND FPDM = '"
                         + SqlQuote(typeCode)
                         + "' AND FPHM = '"
@@ -1318,7 +1318,7 @@ namespace SBAXCommon
             {
                 this.index = index;
                 loger.Info("[申报组件接口-发票] 查询目标发票" + index);
-                string CmdString = "f";
+                string kindLetter = "f";
                 DataRow dr = invoiceInfo.Rows[(int)(index - 1)];
 
                 SetGeneralAttribute(dr);
@@ -1382,7 +1382,7 @@ namespace SBAXCommon
                 // Freight detail lines are selected without ORDER BY, so their order follows
                 // SQLite's row order rather than FPMXXH.
                 string cmdData = "SELECT SPMC, JE FROM XXFP_MX WHERE FPZL='"
-                    + CmdString
+                    + kindLetter
                     + "' AND FPDM = '"
                     + SqlQuote(typeCode)
                     + "' AND FPHM = '"

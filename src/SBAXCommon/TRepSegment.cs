@@ -585,8 +585,8 @@ namespace SBAXCommon
             {
                 // RegistryView.Default follows the bitness of the host process. A missing key or
                 // Path value gives an empty string.
-                using RegistryKey currentUserSubKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
-                using RegistryKey key = currentUserSubKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\fwkp.exe");
+                using RegistryKey localMachineKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
+                using RegistryKey key = localMachineKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\fwkp.exe");
                 if (key != null)
                 {
                     path = key.GetValue("Path").ToString();
