@@ -584,51 +584,48 @@ public class Ztcx
 
             // LockedDate feeds Ssrq, LastRepDate feeds Scbsrq and NextRepDate feeds Csqsrq. The
             // local comments name them by reporting period.
-            string sltempo = null; //上上次申报日期
-            string sltempt = null; //上次申报日期
-            string sltempb = null; //本次申报时日期
+            string lockedDate = null; //上上次申报日期
+            string lastRepDate = null; //上次申报日期
+            string nextRepDate = null; //本次申报时日期
             for (int i = 0; i < taxStateInfo.InvTypeInfo.Count; i++)
             {
                 if (taxStateInfo.InvTypeInfo[i].InvType == 11)
                 {
-                    sltempb = taxStateInfo.InvTypeInfo[i].NextRepDate;
+                    nextRepDate = taxStateInfo.InvTypeInfo[i].NextRepDate;
                 }
             }
             for (int i = 0; i < taxStateInfo.InvTypeInfo.Count; i++)
             {
                 if (taxStateInfo.InvTypeInfo[i].InvType == 11)
                 {
-                    sltempo = taxStateInfo.InvTypeInfo[i].LockedDate;
+                    lockedDate = taxStateInfo.InvTypeInfo[i].LockedDate;
                 }
             }
             for (int i = 0; i < taxStateInfo.InvTypeInfo.Count; i++)
             {
                 if (taxStateInfo.InvTypeInfo[i].InvType == 11)
                 {
-                    sltempt = taxStateInfo.InvTypeInfo[i].LastRepDate;
+                    lastRepDate = taxStateInfo.InvTypeInfo[i].LastRepDate;
                 }
             }
             for (int i = 0; i < taxStateInfo.InvTypeInfo.Count; i++)  //抄报清税日期
             {
                 if (taxStateInfo.InvTypeInfo[i].InvType == 11)
                 {
-                    sltempb = taxStateInfo.InvTypeInfo[i].NextRepDate;
+                    nextRepDate = taxStateInfo.InvTypeInfo[i].NextRepDate;
                 }
             }
-            string dtestingtempo = sltempo;
-            string dtestingtempt = sltempt;
-            string dtestingtempb = sltempb;
             // Joining the first three '-' parts turns "yyyy-MM-dd" into "yyyyMMdd". The third part
             // keeps anything that follows the day.
-            wlssrq = dtestingtempo.Split('-')[0] + dtestingtempo.Split('-')[1] + dtestingtempo.Split('-')[2];
+            wlssrq = lockedDate.Split('-')[0] + lockedDate.Split('-')[1] + lockedDate.Split('-')[2];
 
 
             // Splitting on '-', ' ' and ':' and joining five parts turns "yyyy-MM-dd HH:mm:ss"
             // into "yyyyMMddHHmm", with the seconds dropped.
-            wlscbrq = dtestingtempt.Split('-', ' ', ':')[0] + dtestingtempt.Split('-', ' ', ':')[1] + dtestingtempt.Split('-', ' ', ':')[2]
-                + dtestingtempt.Split('-', ' ', ':')[3] + dtestingtempt.Split('-', ' ', ':')[4];
+            wlscbrq = lastRepDate.Split('-', ' ', ':')[0] + lastRepDate.Split('-', ' ', ':')[1] + lastRepDate.Split('-', ' ', ':')[2]
+                + lastRepDate.Split('-', ' ', ':')[3] + lastRepDate.Split('-', ' ', ':')[4];
 
-            wlcbqsrq = dtestingtempb.Split('-')[0] + dtestingtempb.Split('-')[1] + dtestingtempb.Split('-')[2];     //本次日期
+            wlcbqsrq = nextRepDate.Split('-')[0] + nextRepDate.Split('-')[1] + nextRepDate.Split('-')[2];     //本次日期
             //行业增值税专用发票
             XmlElement nodeHyysyzzszyfp = xmlDoc.CreateElement("Hwysyzzszyfp");
             rootElement.AppendChild(nodeHyysyzzszyfp);
@@ -777,42 +774,38 @@ public class Ztcx
             ssswjsle = cyj.ToString();
 
 
-            string sltempo = null; //上上次申报日期
-            string sltempt = null; //上次申报日期
-            string sltempb = null; //本次申报时日期
+            string lockedDate = null; //上上次申报日期
+            string lastRepDate = null; //上次申报日期
+            string nextRepDate = null; //本次申报时日期
             for (int i = 0; i < taxStateInfo.InvTypeInfo.Count; i++)
             {
                 if (taxStateInfo.InvTypeInfo[i].InvType == 12)
                 {
-                    sltempo = taxStateInfo.InvTypeInfo[i].LockedDate;
+                    lockedDate = taxStateInfo.InvTypeInfo[i].LockedDate;
                 }
             }
             for (int i = 0; i < taxStateInfo.InvTypeInfo.Count; i++)
             {
                 if (taxStateInfo.InvTypeInfo[i].InvType == 12)
                 {
-                    sltempt = taxStateInfo.InvTypeInfo[i].LastRepDate;
+                    lastRepDate = taxStateInfo.InvTypeInfo[i].LastRepDate;
                 }
             }
             for (int i = 0; i < taxStateInfo.InvTypeInfo.Count; i++)
             {
                 if (taxStateInfo.InvTypeInfo[i].InvType == 12)
                 {
-                    sltempb = taxStateInfo.InvTypeInfo[i].NextRepDate;
+                    nextRepDate = taxStateInfo.InvTypeInfo[i].NextRepDate;
                 }
             }
-
-            string dtestingtempo = sltempo;
-            string dtestingtempt = sltempt;
-            string dtestingtempb = sltempb;
 
             // The same date reshaping as the freight section is used: LockedDate becomes yyyyMMdd,
             // LastRepDate becomes yyyyMMddHHmm and NextRepDate becomes yyyyMMdd.
-            ssswjssrq = dtestingtempo.Split('-')[0] + dtestingtempo.Split('-')[1] + dtestingtempo.Split('-')[2];
+            ssswjssrq = lockedDate.Split('-')[0] + lockedDate.Split('-')[1] + lockedDate.Split('-')[2];
 
-            ssswjscbrq = dtestingtempt.Split('-', ' ', ':')[0] + dtestingtempt.Split('-', ' ', ':')[1] + dtestingtempt.Split('-', ' ', ':')[2] + dtestingtempt.Split('-', ' ', ':')[3] + dtestingtempt.Split('-', ' ', ':')[4];
+            ssswjscbrq = lastRepDate.Split('-', ' ', ':')[0] + lastRepDate.Split('-', ' ', ':')[1] + lastRepDate.Split('-', ' ', ':')[2] + lastRepDate.Split('-', ' ', ':')[3] + lastRepDate.Split('-', ' ', ':')[4];
 
-            ssswjcbqsrq = dtestingtempb.Split('-')[0] + dtestingtempb.Split('-')[1] + dtestingtempb.Split('-')[2];
+            ssswjcbqsrq = nextRepDate.Split('-')[0] + nextRepDate.Split('-')[1] + nextRepDate.Split('-')[2];
 
 
             XmlElement nodeJdcxstyfp = xmlDoc.CreateElement("Jdcxstyfp");
