@@ -2011,26 +2011,26 @@ namespace SBAXCommon
             {
                 DataRow CurrInv = invInfo.Rows[i];
 
-                XmlElement invNum = doc.CreateElement("SB_FWSKKP_FPXX");
-                invRoot.AppendChild(invNum);
+                XmlElement invNode = doc.CreateElement("SB_FWSKKP_FPXX");
+                invRoot.AppendChild(invNode);
 
                 XmlElement invInfoTypecode = doc.CreateElement("SB_FWSKKP_FPXX_FPDM");
                 invInfoTypecode.InnerText = CurrInv["FPDM"].ToString();
-                invNum.AppendChild(invInfoTypecode);
+                invNode.AppendChild(invInfoTypecode);
 
                 // The invoice number element is spelled with three K's. It is emitted the same way
                 // for every kind, so readers of the XML match on this exact name.
                 XmlElement invInfoInvNo = doc.CreateElement("SB_FWSKKKP_FPXX_FPHM");
                 invInfoInvNo.InnerText = CurrInv["FPHM"].ToString();
-                invNum.AppendChild(invInfoInvNo);
+                invNode.AppendChild(invInfoInvNo);
 
                 XmlElement invInfoInvDate = doc.CreateElement("SB_FWSKKP_FPXX_KPRQ");
                 invInfoInvDate.InnerText = String.Format("{0:yyyy-MM-dd HH:mm:ss}", Convert.ToDateTime(CurrInv["KPRQ"].ToString()));
-                invNum.AppendChild(invInfoInvDate);
+                invNode.AppendChild(invInfoInvDate);
 
                 XmlElement invInfoMemoText = doc.CreateElement("SB_FWSKKP_FPXX_MW");
                 invInfoMemoText.InnerText = string.Empty;
-                invNum.AppendChild(invInfoMemoText);
+                invNode.AppendChild(invInfoMemoText);
 
                 string invInfoDecypheringMemo = string.Empty;
                 if (CurrInv["BZ"] == DBNull.Value)
@@ -2051,20 +2051,20 @@ namespace SBAXCommon
                 }
                 XmlElement invInfoBz = doc.CreateElement("SB_FWSKKP_FPXX_BZ");
                 invInfoBz.InnerText = invInfoDecypheringMemo;
-                invNum.AppendChild(invInfoBz);
+                invNode.AppendChild(invInfoBz);
 
 
                 XmlElement invInfoKPR = doc.CreateElement("SB_FWSKKP_FPXX_KPR");
                 invInfoKPR.InnerText = CurrInv["KPR"].ToString();
-                invNum.AppendChild(invInfoKPR);
+                invNode.AppendChild(invInfoKPR);
 
                 XmlElement invInfoFHR = doc.CreateElement("SB_FWSKKP_FPXX_FHR");
                 invInfoFHR.InnerText = CurrInv["FHR"].ToString();
-                invNum.AppendChild(invInfoFHR);
+                invNode.AppendChild(invInfoFHR);
 
                 XmlElement invInfoSKR = doc.CreateElement("SB_FWSKKP_FPXX_SKR");
                 invInfoSKR.InnerText = CurrInv["SKR"].ToString();
-                invNum.AppendChild(invInfoSKR);
+                invNode.AppendChild(invInfoSKR);
 
                 XmlElement invInfoBSZT = doc.CreateElement("SB_FWSKKP_FPXX_BSZT");
                 if (CurrInv["BSZT"] == DBNull.Value)
@@ -2075,27 +2075,27 @@ namespace SBAXCommon
                 {
                     invInfoBSZT.InnerText = Convert.ToInt32(CurrInv["BSZT"]).ToString();
                 }
-                invNum.AppendChild(invInfoBSZT);
+                invNode.AppendChild(invInfoBSZT);
 
                 XmlElement invInfoZFBZ = doc.CreateElement("SB_FWSKKP_FPXX_ZFBZ");
                 invInfoZFBZ.InnerText = Convert.ToInt16(CurrInv["ZFBZ"]).ToString();
-                invNum.AppendChild(invInfoZFBZ);
+                invNode.AppendChild(invInfoZFBZ);
 
                 XmlElement invInfoXFBZ = doc.CreateElement("SB_FWSKKP_FPXX_XFBZ");
                 invInfoXFBZ.InnerText = Convert.ToInt16(CurrInv["XFBZ"]).ToString();
-                invNum.AppendChild(invInfoXFBZ);
+                invNode.AppendChild(invInfoXFBZ);
 
                 XmlElement invInfoDYBZ = doc.CreateElement("SB_FWSKKP_FPXX_DYBZ");
                 invInfoDYBZ.InnerText = Convert.ToInt16(CurrInv["DYBZ"]).ToString();
-                invNum.AppendChild(invInfoDYBZ);
+                invNode.AppendChild(invInfoDYBZ);
 
                 XmlElement invInfoBJH = doc.CreateElement("SB_FWSKKP_FPXX_XSDJBH");
                 invInfoBJH.InnerText = CurrInv["XSDJBH"].ToString();
-                invNum.AppendChild(invInfoBJH);
+                invNode.AppendChild(invInfoBJH);
 
                 XmlElement invInfoGFMC = doc.CreateElement("SB_FWSKKP_FPXX_GFMC");
                 invInfoGFMC.InnerText = CurrInv["GFMC"].ToString();
-                invNum.AppendChild(invInfoGFMC);
+                invNode.AppendChild(invInfoGFMC);
 
                 XmlElement invInfoGFSH = doc.CreateElement("SB_FWSKKP_FPXX_GFSBH");
 
@@ -2107,35 +2107,35 @@ namespace SBAXCommon
                 {
                     invInfoGFSH.InnerText = CurrInv["GFSH"].ToString();
                 }
-                invNum.AppendChild(invInfoGFSH);
+                invNode.AppendChild(invInfoGFSH);
 
                 XmlElement invInfoGFDZDH = doc.CreateElement("SB_FWSKKP_FPXX_GFDZDH");
                 invInfoGFDZDH.InnerText = CurrInv["GFDZDH"].ToString();
-                invNum.AppendChild(invInfoGFDZDH);
+                invNode.AppendChild(invInfoGFDZDH);
 
                 XmlElement invInfoGFYHZH = doc.CreateElement("SB_FWSKKP_FPXX_GFYHZH");
                 invInfoGFYHZH.InnerText = CurrInv["GFYHZH"].ToString();
-                invNum.AppendChild(invInfoGFYHZH);
+                invNode.AppendChild(invInfoGFYHZH);
 
                 XmlElement invInfoXFMC = doc.CreateElement("SB_FWSKKP_FPXX_XFMC");
                 invInfoXFMC.InnerText = CurrInv["XFMC"].ToString();
-                invNum.AppendChild(invInfoXFMC);
+                invNode.AppendChild(invInfoXFMC);
 
                 XmlElement invInfoXFSBH = doc.CreateElement("SB_FWSKKP_FPXX_XFSBH");
                 invInfoXFSBH.InnerText = CurrInv["XFSH"].ToString();
-                invNum.AppendChild(invInfoXFSBH);
+                invNode.AppendChild(invInfoXFSBH);
 
                 XmlElement invInfoXFDZDH = doc.CreateElement("SB_FWSKKP_FPXX_XFDZDH");
                 invInfoXFDZDH.InnerText = CurrInv["XFDZDH"].ToString();
-                invNum.AppendChild(invInfoXFDZDH);
+                invNode.AppendChild(invInfoXFDZDH);
 
                 XmlElement invInfoXFYHZH = doc.CreateElement("SB_FWSKKP_FPXX_XFYHZH");
                 invInfoXFYHZH.InnerText = CurrInv["XFYHZH"].ToString();
-                invNum.AppendChild(invInfoXFYHZH);
+                invNode.AppendChild(invInfoXFYHZH);
 
                 XmlElement invInfoWareMsg = doc.CreateElement("SB_FWSKKP_FPXX_ZYSPMC");
                 invInfoWareMsg.InnerText = CurrInv["ZYSPMC"].ToString();
-                invNum.AppendChild(invInfoWareMsg);
+                invNode.AppendChild(invInfoWareMsg);
 
                 XmlElement invInfoAmount = doc.CreateElement("SB_FWSKKP_FPXX_HJJE");
                 if (version.Equals("SBZJJKTY"))
@@ -2146,7 +2146,7 @@ namespace SBAXCommon
                 {
                     invInfoAmount.InnerText = String.Format("{0:0.00}", Convert.ToDouble(Convert.ToInt64(Convert.ToDouble(CurrInv["HJJE"]) * 100) ^ moneyElement).ToString());
                 }
-                invNum.AppendChild(invInfoAmount);
+                invNode.AppendChild(invInfoAmount);
 
                 XmlElement invInfoTaxRate = doc.CreateElement("SB_FWSKKP_FPXX_SLV");
                 if (CurrInv["SLV"] == DBNull.Value)
@@ -2159,7 +2159,7 @@ namespace SBAXCommon
                     // "13". Multi-rate invoices, with no SLV value, get the text "多税率".
                     invInfoTaxRate.InnerText = (Convert.ToDouble(CurrInv["SLV"].ToString()) * 100).ToString();
                 }
-                invNum.AppendChild(invInfoTaxRate);
+                invNode.AppendChild(invInfoTaxRate);
 
                 XmlElement invInfoTax = doc.CreateElement("SB_FWSKKP_FPXX_HJSE");
                 if (version.Equals("SBZJJKTY"))
@@ -2170,14 +2170,14 @@ namespace SBAXCommon
                 {
                     invInfoTax.InnerText = String.Format("{0:0.00}", Convert.ToDouble(Convert.ToInt64(Convert.ToDouble(CurrInv["HJSE"]) * 100) ^ moneyElement).ToString());
                 }
-                invNum.AppendChild(invInfoTax);
+                invNode.AppendChild(invInfoTax);
 
                 XmlElement invInfoListFlag = doc.CreateElement("SB_FWSKKP_FPXX_QDBZ");
                 invInfoListFlag.InnerText = Convert.ToInt16(CurrInv["QDBZ"]).ToString();
-                invNum.AppendChild(invInfoListFlag);
+                invNode.AppendChild(invInfoListFlag);
 
                 XmlElement invInfoMX = doc.CreateElement("SB_FWSKKP_FPXX_SPMX");
-                invNum.AppendChild(invInfoMX);
+                invNode.AppendChild(invInfoMX);
 
                 string cmdInvoiceMX = null;
                 DataTable invInfoItemInfo = null;
@@ -2189,7 +2189,7 @@ namespace SBAXCommon
                 CreateZZZPMXQDXML(doc, invInfoMX, invInfoItemInfo, false);
 
                 XmlElement invInfoQD = doc.CreateElement("SB_FWSKKP_FPXX_SPQD");
-                invNum.AppendChild(invInfoQD);
+                invNode.AppendChild(invInfoQD);
                 // QDBZ is treated as boolean, so any non-zero value adds the list lines. SPQD is
                 // written even when empty.
                 if (Convert.ToBoolean(CurrInv["QDBZ"]))
@@ -2213,24 +2213,24 @@ namespace SBAXCommon
             {
                 DataRow CurrInv = invInfo.Rows[i];
 
-                XmlElement invNum = doc.CreateElement("SB_FWSKKP_FPXX");
-                invRoot.AppendChild(invNum);
+                XmlElement invNode = doc.CreateElement("SB_FWSKKP_FPXX");
+                invRoot.AppendChild(invNode);
 
                 XmlElement invInfoTypecode = doc.CreateElement("SB_FWSKKP_FPXX_FPDM");
                 invInfoTypecode.InnerText = CurrInv["FPDM"].ToString();
-                invNum.AppendChild(invInfoTypecode);
+                invNode.AppendChild(invInfoTypecode);
 
                 XmlElement invInfoInvNo = doc.CreateElement("SB_FWSKKKP_FPXX_FPHM");
                 invInfoInvNo.InnerText = CurrInv["FPHM"].ToString();
-                invNum.AppendChild(invInfoInvNo);
+                invNode.AppendChild(invInfoInvNo);
 
                 XmlElement invInfoInvDate = doc.CreateElement("SB_FWSKKP_FPXX_KPRQ");
                 invInfoInvDate.InnerText = String.Format("{0:yyyy-MM-dd HH:mm:ss}", Convert.ToDateTime(CurrInv["KPRQ"].ToString()));
-                invNum.AppendChild(invInfoInvDate);
+                invNode.AppendChild(invInfoInvDate);
 
                 XmlElement invInfoMemoText = doc.CreateElement("SB_FWSKKP_FPXX_MW");
                 invInfoMemoText.InnerText = string.Empty;
-                invNum.AppendChild(invInfoMemoText);
+                invNode.AppendChild(invInfoMemoText);
 
                 string invInfoDecypheringMemo = string.Empty;
                 if (CurrInv["BZ"] == DBNull.Value)
@@ -2251,19 +2251,19 @@ namespace SBAXCommon
                 }
                 XmlElement invInfoBz = doc.CreateElement("SB_FWSKKP_FPXX_BZ");
                 invInfoBz.InnerText = invInfoDecypheringMemo;
-                invNum.AppendChild(invInfoBz);
+                invNode.AppendChild(invInfoBz);
 
                 XmlElement invInfoKPR = doc.CreateElement("SB_FWSKKP_FPXX_KPR");
                 invInfoKPR.InnerText = CurrInv["KPR"].ToString();
-                invNum.AppendChild(invInfoKPR);
+                invNode.AppendChild(invInfoKPR);
 
                 XmlElement invInfoFHR = doc.CreateElement("SB_FWSKKP_FPXX_FHR");
                 invInfoFHR.InnerText = CurrInv["FHR"].ToString();
-                invNum.AppendChild(invInfoFHR);
+                invNode.AppendChild(invInfoFHR);
 
                 XmlElement invInfoSKR = doc.CreateElement("SB_FWSKKP_FPXX_SKR");
                 invInfoSKR.InnerText = CurrInv["SKR"].ToString();
-                invNum.AppendChild(invInfoSKR);
+                invNode.AppendChild(invInfoSKR);
 
                 XmlElement invInfoBSZT = doc.CreateElement("SB_FWSKKP_FPXX_BSZT");
                 if (CurrInv["BSZT"] == DBNull.Value)
@@ -2274,27 +2274,27 @@ namespace SBAXCommon
                 {
                     invInfoBSZT.InnerText = Convert.ToInt32(CurrInv["BSZT"]).ToString();
                 }
-                invNum.AppendChild(invInfoBSZT);
+                invNode.AppendChild(invInfoBSZT);
 
                 XmlElement invInfoZFBZ = doc.CreateElement("SB_FWSKKP_FPXX_ZFBZ");
                 invInfoZFBZ.InnerText = Convert.ToInt16(CurrInv["ZFBZ"]).ToString();
-                invNum.AppendChild(invInfoZFBZ);
+                invNode.AppendChild(invInfoZFBZ);
 
                 XmlElement invInfoXFBZ = doc.CreateElement("SB_FWSKKP_FPXX_XFBZ");
                 invInfoXFBZ.InnerText = Convert.ToInt16(CurrInv["XFBZ"]).ToString();
-                invNum.AppendChild(invInfoXFBZ);
+                invNode.AppendChild(invInfoXFBZ);
 
                 XmlElement invInfoDYBZ = doc.CreateElement("SB_FWSKKP_FPXX_DYBZ");
                 invInfoDYBZ.InnerText = Convert.ToInt16(CurrInv["DYBZ"]).ToString();
-                invNum.AppendChild(invInfoDYBZ);
+                invNode.AppendChild(invInfoDYBZ);
 
                 XmlElement invInfoBJH = doc.CreateElement("SB_FWSKKP_FPXX_XSDJBH");
                 invInfoBJH.InnerText = CurrInv["XSDJBH"].ToString();
-                invNum.AppendChild(invInfoBJH);
+                invNode.AppendChild(invInfoBJH);
 
                 XmlElement invInfoGFMC = doc.CreateElement("SB_FWSKKP_FPXX_SJSPFMC");
                 invInfoGFMC.InnerText = CurrInv["GFMC"].ToString();
-                invNum.AppendChild(invInfoGFMC);
+                invNode.AppendChild(invInfoGFMC);
 
 
                 XmlElement invInfoGFSH = doc.CreateElement("SB_FWSKKP_FPXX_SJSPFSBH");
@@ -2307,35 +2307,35 @@ namespace SBAXCommon
                 {
                     invInfoGFSH.InnerText = CurrInv["GFSH"].ToString();
                 }
-                invNum.AppendChild(invInfoGFSH);
+                invNode.AppendChild(invInfoGFSH);
 
                 XmlElement invInfoXFMC = doc.CreateElement("SB_FWSKKP_FPXX_CYRMC");
                 invInfoXFMC.InnerText = CurrInv["XFMC"].ToString();
-                invNum.AppendChild(invInfoXFMC);
+                invNode.AppendChild(invInfoXFMC);
 
                 XmlElement invInfoXFSH = doc.CreateElement("SB_FWSKKP_FPXX_CYRSBH");
                 invInfoXFSH.InnerText = CurrInv["XFSH"].ToString();
-                invNum.AppendChild(invInfoXFSH);
+                invNode.AppendChild(invInfoXFSH);
 
                 XmlElement invInfoGFDZDH = doc.CreateElement("SB_FWSKKP_FPXX_SHRMC");
                 invInfoGFDZDH.InnerText = CurrInv["GFDZDH"].ToString();
-                invNum.AppendChild(invInfoGFDZDH);
+                invNode.AppendChild(invInfoGFDZDH);
 
                 XmlElement invInfoSHRSBH = doc.CreateElement("SB_FWSKKP_FPXX_SHRSBH");
                 invInfoSHRSBH.InnerText = CurrInv["CM"].ToString();
-                invNum.AppendChild(invInfoSHRSBH);
+                invNode.AppendChild(invInfoSHRSBH);
 
                 XmlElement invInfoXFDZDH = doc.CreateElement("SB_FWSKKP_FPXX_FHRMC");
                 invInfoXFDZDH.InnerText = CurrInv["XFDZDH"].ToString();
-                invNum.AppendChild(invInfoXFDZDH);
+                invNode.AppendChild(invInfoXFDZDH);
 
                 XmlElement invInfoGFYHZH = doc.CreateElement("SB_FWSKKP_FPXX_FHRSBH");
                 invInfoGFYHZH.InnerText = CurrInv["TYDH"].ToString();
-                invNum.AppendChild(invInfoGFYHZH);
+                invNode.AppendChild(invInfoGFYHZH);
 
                 XmlElement invInfoXFYHZH = doc.CreateElement("SB_FWSKKP_FPXX_QYD");
                 invInfoXFYHZH.InnerText = CurrInv["XFYHZH"].ToString();
-                invNum.AppendChild(invInfoXFYHZH);
+                invNode.AppendChild(invInfoXFYHZH);
 
                 XmlElement cyhwxx = doc.CreateElement("SB_FWSKKP_FPXX_YSHWXX");
                 // A DBNull cargo field converts to "", which decodes to an empty array, so the
@@ -2346,7 +2346,7 @@ namespace SBAXCommon
                     cyhwxx.InnerText = System.Text.Encoding.GetEncoding("GBK").GetString(cargoTemp);
                 }
 
-                invNum.AppendChild(cyhwxx);
+                invNode.AppendChild(cyhwxx);
 
                 XmlElement invInfoAmount = doc.CreateElement("SB_FWSKKP_FPXX_HJJE");
                 if (version.Equals("SBZJJKTY"))
@@ -2357,7 +2357,7 @@ namespace SBAXCommon
                 {
                     invInfoAmount.InnerText = String.Format("{0:0.00}", Convert.ToDouble(Convert.ToInt64(Convert.ToDouble(CurrInv["HJJE"]) * 100) ^ moneyElement).ToString());
                 }
-                invNum.AppendChild(invInfoAmount);
+                invNode.AppendChild(invInfoAmount);
 
                 XmlElement invInfoTaxRate = doc.CreateElement("SB_FWSKKP_FPXX_SLV");
                 if (CurrInv["SLV"] == DBNull.Value)
@@ -2368,7 +2368,7 @@ namespace SBAXCommon
                 {
                     invInfoTaxRate.InnerText = (Convert.ToDouble(CurrInv["SLV"].ToString()) * 100).ToString();
                 }
-                invNum.AppendChild(invInfoTaxRate);
+                invNode.AppendChild(invInfoTaxRate);
 
                 XmlElement invInfoTax = doc.CreateElement("SB_FWSKKP_FPXX_HJSE");
                 if (version.Equals("SBZJJKTY"))
@@ -2380,31 +2380,31 @@ namespace SBAXCommon
                     invInfoTax.InnerText = String.Format("{0:0.00}", Convert.ToDouble(Convert.ToInt64(Convert.ToDouble(CurrInv["HJSE"]) * 100) ^ moneyElement).ToString());
                 }
 
-                invNum.AppendChild(invInfoTax);
+                invNode.AppendChild(invInfoTax);
 
                 XmlElement invInfoMachine = doc.CreateElement("SB_FWSKKP_FPXX_JQBH");
                 invInfoMachine.InnerText = CurrInv["JQBH"].ToString();
-                invNum.AppendChild(invInfoMachine);
+                invNode.AppendChild(invInfoMachine);
 
                 XmlElement invInfoNumber = doc.CreateElement("SB_FWSKKP_FPXX_CZCH");
                 invInfoNumber.InnerText = CurrInv["QYD"].ToString();
-                invNum.AppendChild(invInfoNumber);
+                invNode.AppendChild(invInfoNumber);
 
                 XmlElement invInfoLoad = doc.CreateElement("SB_FWSKKP_FPXX_CCDW");
                 invInfoLoad.InnerText = CurrInv["YYZZH"].ToString();
-                invNum.AppendChild(invInfoLoad);
+                invNode.AppendChild(invInfoLoad);
 
 
                 XmlElement invInfoSwjgdm = doc.CreateElement("SB_FWSKKP_FPXX_SWJGMC");
                 invInfoSwjgdm.InnerText = CurrInv["GFYHZH"].ToString();
-                invNum.AppendChild(invInfoSwjgdm);
+                invNode.AppendChild(invInfoSwjgdm);
 
                 XmlElement invInfoSwjgdm2 = doc.CreateElement("SB_FWSKKP_FPXX_SWJGDM");
                 invInfoSwjgdm2.InnerText = CurrInv["HYBM"].ToString();
-                invNum.AppendChild(invInfoSwjgdm2);
+                invNode.AppendChild(invInfoSwjgdm2);
 
                 XmlElement invInfoMX = doc.CreateElement("SB_FWSKKP_FPXX_SPMX");
-                invNum.AppendChild(invInfoMX);
+                invNode.AppendChild(invInfoMX);
 
                 string cmdInvoiceMX = "SELECT SPMC, JE FROM XXFP_MX WHERE FPDM = '" + SqlQuote(CurrInv["FPDM"].ToString())
                     + "' AND FPHM = '" + SqlQuote(CurrInv["FPHM"].ToString()) + "';";
@@ -2423,24 +2423,24 @@ namespace SBAXCommon
             {
                 DataRow CurrInv = invInfo.Rows[i];
 
-                XmlElement invNum = doc.CreateElement("SB_FWSKKP_FPXX");
-                invRoot.AppendChild(invNum);
+                XmlElement invNode = doc.CreateElement("SB_FWSKKP_FPXX");
+                invRoot.AppendChild(invNode);
 
                 XmlElement invInfoTypecode = doc.CreateElement("SB_FWSKKP_FPXX_FPDM");
                 invInfoTypecode.InnerText = CurrInv["FPDM"].ToString();
-                invNum.AppendChild(invInfoTypecode);
+                invNode.AppendChild(invInfoTypecode);
 
                 XmlElement invInfoInvNo = doc.CreateElement("SB_FWSKKKP_FPXX_FPHM");
                 invInfoInvNo.InnerText = CurrInv["FPHM"].ToString();
-                invNum.AppendChild(invInfoInvNo);
+                invNode.AppendChild(invInfoInvNo);
 
                 XmlElement invInfoInvDate = doc.CreateElement("SB_FWSKKP_FPXX_KPRQ");
                 invInfoInvDate.InnerText = String.Format("{0:yyyy-MM-dd HH:mm:ss}", Convert.ToDateTime(CurrInv["KPRQ"].ToString()));
-                invNum.AppendChild(invInfoInvDate);
+                invNode.AppendChild(invInfoInvDate);
 
                 XmlElement invInfoMemoText = doc.CreateElement("SB_FWSKKP_FPXX_MW");
                 invInfoMemoText.InnerText = string.Empty;
-                invNum.AppendChild(invInfoMemoText);
+                invNode.AppendChild(invInfoMemoText);
 
                 string invInfoDecypheringMemo = string.Empty;
                 if (CurrInv["BZ"] == DBNull.Value)
@@ -2461,19 +2461,19 @@ namespace SBAXCommon
                 }
                 XmlElement invInfoBz = doc.CreateElement("SB_FWSKKP_FPXX_BZ");
                 invInfoBz.InnerText = invInfoDecypheringMemo;
-                invNum.AppendChild(invInfoBz);
+                invNode.AppendChild(invInfoBz);
 
                 XmlElement invInfoKPR = doc.CreateElement("SB_FWSKKP_FPXX_KPR");
                 invInfoKPR.InnerText = CurrInv["KPR"].ToString();
-                invNum.AppendChild(invInfoKPR);
+                invNode.AppendChild(invInfoKPR);
 
                 XmlElement invInfoFHR = doc.CreateElement("SB_FWSKKP_FPXX_FHR");
                 invInfoFHR.InnerText = CurrInv["FHR"].ToString();
-                invNum.AppendChild(invInfoFHR);
+                invNode.AppendChild(invInfoFHR);
 
                 XmlElement invInfoSKR = doc.CreateElement("SB_FWSKKP_FPXX_SKR");
                 invInfoSKR.InnerText = CurrInv["SKR"].ToString();
-                invNum.AppendChild(invInfoSKR);
+                invNode.AppendChild(invInfoSKR);
 
                 XmlElement invInfoBSZT = doc.CreateElement("SB_FWSKKP_FPXX_BSZT");
                 if (CurrInv["BSZT"] == DBNull.Value)
@@ -2484,31 +2484,31 @@ namespace SBAXCommon
                 {
                     invInfoBSZT.InnerText = Convert.ToInt32(CurrInv["BSZT"]).ToString();
                 }
-                invNum.AppendChild(invInfoBSZT);
+                invNode.AppendChild(invInfoBSZT);
 
                 XmlElement invInfoZFBZ = doc.CreateElement("SB_FWSKKP_FPXX_ZFBZ");
                 invInfoZFBZ.InnerText = Convert.ToInt16(CurrInv["ZFBZ"]).ToString();
-                invNum.AppendChild(invInfoZFBZ);
+                invNode.AppendChild(invInfoZFBZ);
 
                 XmlElement invInfoXFBZ = doc.CreateElement("SB_FWSKKP_FPXX_XFBZ");
                 invInfoXFBZ.InnerText = Convert.ToInt16(CurrInv["XFBZ"]).ToString();
-                invNum.AppendChild(invInfoXFBZ);
+                invNode.AppendChild(invInfoXFBZ);
 
                 XmlElement invInfoDYBZ = doc.CreateElement("SB_FWSKKP_FPXX_DYBZ");
                 invInfoDYBZ.InnerText = Convert.ToInt16(CurrInv["DYBZ"]).ToString();
-                invNum.AppendChild(invInfoDYBZ);
+                invNode.AppendChild(invInfoDYBZ);
 
                 XmlElement invInfoBJH = doc.CreateElement("SB_FWSKKP_FPXX_XSDJBH");
                 invInfoBJH.InnerText = CurrInv["XSDJBH"].ToString();
-                invNum.AppendChild(invInfoBJH);
+                invNode.AppendChild(invInfoBJH);
 
                 XmlElement invInfoJQBH = doc.CreateElement("SB_FWSKKP_FPXX_JQBH");
                 invInfoJQBH.InnerText = CurrInv["JQBH"].ToString();
-                invNum.AppendChild(invInfoJQBH);
+                invNode.AppendChild(invInfoJQBH);
 
                 XmlElement invInfoGFMC = doc.CreateElement("SB_FWSKKP_FPXX_GFMC");
                 invInfoGFMC.InnerText = CurrInv["GFMC"].ToString();
-                invNum.AppendChild(invInfoGFMC);
+                invNode.AppendChild(invInfoGFMC);
 
                 XmlElement invInfoGFSH = doc.CreateElement("SB_FWSKKP_FPXX_GFSBH");
 
@@ -2520,71 +2520,71 @@ namespace SBAXCommon
                 {
                     invInfoGFSH.InnerText = CurrInv["GFSH"].ToString();
                 }
-                invNum.AppendChild(invInfoGFSH);
+                invNode.AppendChild(invInfoGFSH);
 
                 XmlElement invInfoSCCJMC = doc.CreateElement("SB_FWSKKP_FPXX_SCCJMC");
                 invInfoSCCJMC.InnerText = CurrInv["SCCJMC"].ToString();
-                invNum.AppendChild(invInfoSCCJMC);
+                invNode.AppendChild(invInfoSCCJMC);
 
                 XmlElement invInfoSFZHM = doc.CreateElement("SB_FWSKKP_FPXX_SFZHM");
                 invInfoSFZHM.InnerText = CurrInv["XSBM"].ToString();
-                invNum.AppendChild(invInfoSFZHM);
+                invNode.AppendChild(invInfoSFZHM);
 
                 XmlElement invInfoCLLX = doc.CreateElement("SB_FWSKKP_FPXX_CLLX");
                 invInfoCLLX.InnerText = CurrInv["GFDZDH"].ToString();
-                invNum.AppendChild(invInfoCLLX);
+                invNode.AppendChild(invInfoCLLX);
 
                 XmlElement invInfoCPXH = doc.CreateElement("SB_FWSKKP_FPXX_CPXH");
                 invInfoCPXH.InnerText = CurrInv["XFDZ"].ToString();
-                invNum.AppendChild(invInfoCPXH);
+                invNode.AppendChild(invInfoCPXH);
 
                 XmlElement invInfoCD = doc.CreateElement("SB_FWSKKP_FPXX_CD");
                 invInfoCD.InnerText = CurrInv["KHYHMC"].ToString();
-                invNum.AppendChild(invInfoCD);
+                invNode.AppendChild(invInfoCD);
 
                 XmlElement invInfoHGZH = doc.CreateElement("SB_FWSKKP_FPXX_HGZH");
                 invInfoHGZH.InnerText = CurrInv["CM"].ToString();
-                invNum.AppendChild(invInfoHGZH);
+                invNode.AppendChild(invInfoHGZH);
 
                 XmlElement invInfoJKZMSH = doc.CreateElement("SB_FWSKKP_FPXX_JKZMSH");
                 invInfoJKZMSH.InnerText = CurrInv["TYDH"].ToString();
-                invNum.AppendChild(invInfoJKZMSH);
+                invNode.AppendChild(invInfoJKZMSH);
 
                 XmlElement invInfoSJDH = doc.CreateElement("SB_FWSKKP_FPXX_SJDH");
                 invInfoSJDH.InnerText = CurrInv["QYD"].ToString();
-                invNum.AppendChild(invInfoSJDH);
+                invNode.AppendChild(invInfoSJDH);
 
                 XmlElement invInfoFDJHM = doc.CreateElement("SB_FWSKKP_FPXX_FDJHM");
                 invInfoFDJHM.InnerText = CurrInv["ZHD"].ToString();
-                invNum.AppendChild(invInfoFDJHM);
+                invNode.AppendChild(invInfoFDJHM);
 
                 XmlElement invInfoCJHM = doc.CreateElement("SB_FWSKKP_FPXX_CJHM");
                 invInfoCJHM.InnerText = CurrInv["XHD"].ToString();
-                invNum.AppendChild(invInfoCJHM);
+                invNode.AppendChild(invInfoCJHM);
 
                 XmlElement invInfoXHDWMC = doc.CreateElement("SB_FWSKKP_FPXX_XHDWMC");
                 invInfoXHDWMC.InnerText = CurrInv["XFMC"].ToString();
-                invNum.AppendChild(invInfoXHDWMC);
+                invNode.AppendChild(invInfoXHDWMC);
 
                 XmlElement invInfoXHDWMH = doc.CreateElement("SB_FWSKKP_FPXX_XFSBH");
                 invInfoXHDWMH.InnerText = CurrInv["XFSH"].ToString();
-                invNum.AppendChild(invInfoXHDWMH);
+                invNode.AppendChild(invInfoXHDWMH);
 
                 XmlElement invInfoDZ = doc.CreateElement("SB_FWSKKP_FPXX_DZ");
                 invInfoDZ.InnerText = CurrInv["XFDZDH"].ToString();
-                invNum.AppendChild(invInfoDZ);
+                invNode.AppendChild(invInfoDZ);
 
                 XmlElement invInfoDH = doc.CreateElement("SB_FWSKKP_FPXX_DH");
                 invInfoDH.InnerText = CurrInv["XFDH"].ToString();
-                invNum.AppendChild(invInfoDH);
+                invNode.AppendChild(invInfoDH);
 
                 XmlElement invInfoKHYHMC = doc.CreateElement("SB_FWSKKP_FPXX_KHYHMC");
                 invInfoKHYHMC.InnerText = CurrInv["XFYHZH"].ToString();
-                invNum.AppendChild(invInfoKHYHMC);
+                invNode.AppendChild(invInfoKHYHMC);
 
                 XmlElement invInfoZH = doc.CreateElement("SB_FWSKKP_FPXX_ZH");
                 invInfoZH.InnerText = CurrInv["KHYHZH"].ToString();
-                invNum.AppendChild(invInfoZH);
+                invNode.AppendChild(invInfoZH);
 
                 double GetAmount = 0;
                 double GetTax = 0;
@@ -2600,7 +2600,7 @@ namespace SBAXCommon
                     invInfoAmount.InnerText = String.Format("{0:0.00}", Convert.ToDouble(Convert.ToInt64((GetAmount + GetTax) * 100) ^ moneyElement).ToString());
                 }
 
-                invNum.AppendChild(invInfoAmount);
+                invNode.AppendChild(invInfoAmount);
 
                 XmlElement invInfoTaxRate = doc.CreateElement("SB_FWSKKP_FPXX_SLV");
                 if (CurrInv["SLV"] == DBNull.Value)
@@ -2611,7 +2611,7 @@ namespace SBAXCommon
                 {
                     invInfoTaxRate.InnerText = (Convert.ToDouble(CurrInv["SLV"].ToString()) * 100).ToString();
                 }
-                invNum.AppendChild(invInfoTaxRate);
+                invNode.AppendChild(invInfoTaxRate);
 
                 XmlElement invInfoTax = doc.CreateElement("SB_FWSKKP_FPXX_HJSE");
                 if (version.Equals("SBZJJKTY"))
@@ -2622,23 +2622,23 @@ namespace SBAXCommon
                 {
                     invInfoTax.InnerText = String.Format("{0:0.00}", Convert.ToDouble(Convert.ToInt64(Convert.ToDouble(CurrInv["HJSE"]) * 100) ^ moneyElement).ToString());
                 }
-                invNum.AppendChild(invInfoTax);
+                invNode.AppendChild(invInfoTax);
 
                 XmlElement invInfoSwjgdm = doc.CreateElement("SB_FWSKKP_FPXX_SWJGDM");
                 invInfoSwjgdm.InnerText = CurrInv["HYBM"].ToString();
-                invNum.AppendChild(invInfoSwjgdm);
+                invNode.AppendChild(invInfoSwjgdm);
 
                 XmlElement invInfoSwjgdm2 = doc.CreateElement("SB_FWSKKP_FPXX_SWJGMC");
                 invInfoSwjgdm2.InnerText = CurrInv["GFYHZH"].ToString();
-                invNum.AppendChild(invInfoSwjgdm2);
+                invNode.AppendChild(invInfoSwjgdm2);
 
                 XmlElement invInfoDW = doc.CreateElement("SB_FWSKKP_FPXX_DW");
                 invInfoDW.InnerText = CurrInv["YYZZH"].ToString();
-                invNum.AppendChild(invInfoDW);
+                invNode.AppendChild(invInfoDW);
 
                 XmlElement invInfoXCRS = doc.CreateElement("SB_FWSKKP_FPXX_XCRS");
                 invInfoXCRS.InnerText = CurrInv["MDD"].ToString();
-                invNum.AppendChild(invInfoXCRS);
+                invNode.AppendChild(invInfoXCRS);
             }
         }
 
